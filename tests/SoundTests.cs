@@ -17,8 +17,9 @@ public class SoundTests
         string folder = Path.Combine(Ui.SoundFolder, "テスト音");
         if (Directory.Exists(Ui.SoundFolder)) Directory.Delete(Ui.SoundFolder, true);
         Directory.CreateDirectory(folder);
-        for (int i = 0; i < wavCount; i++) Ui.WriteWav(Path.Combine(folder, $"{i}.wav"), (short)(1000 * (i + 1)));
-        if (withMp3) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tone.mp3"), Path.Combine(folder, "tone.mp3"));
+        string tone = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tone");
+        for (int i = 0; i < wavCount; i++) File.Copy(tone + ".wav", Path.Combine(folder, $"{i}.wav"));
+        if (withMp3) File.Copy(tone + ".mp3", Path.Combine(folder, "tone.mp3"));
         SettingsManager.SelectedSoundFolder = "テスト音";
         return Directory.GetFiles(folder);
     }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -95,23 +94,4 @@ internal static class Ui
 
     /// <summary>The folder beside the test assembly where the forms look for sound sets.</summary>
     public static string SoundFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound");
-
-    /// <summary>Writes a short 16-bit mono WAV whose samples all hold the given value.</summary>
-    public static void WriteWav(string path, short sample)
-    {
-        using var writer = new BinaryWriter(File.Create(path));
-        writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-        writer.Write(36 + 200);
-        writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-        writer.Write(16);
-        writer.Write((short)1);
-        writer.Write((short)1);
-        writer.Write(8000);
-        writer.Write(16000);
-        writer.Write((short)2);
-        writer.Write((short)16);
-        writer.Write(Encoding.ASCII.GetBytes("data"));
-        writer.Write(200);
-        for (int i = 0; i < 100; i++) writer.Write(sample);
-    }
 }
