@@ -43,7 +43,7 @@ public class FunctionKeyGameTests
         game.PressCard(first[1]);
         Assert.All(first, i => Assert.Equal(Color.DarkGreen, cards[i].BackColor));
         Assert.All(first, i => Assert.False(cards[i].Enabled));
-        Ui.Pump(400);
+        Ui.Settle(game);
 
         // A cleared card pressed again neither lights up nor becomes the first pick of the next pair.
         game.PressCard(first[0]);
@@ -68,7 +68,7 @@ public class FunctionKeyGameTests
         Assert.Equal(Open, cards[b].BackColor);
         Assert.Equal(Closed, cards[c].BackColor);
 
-        Ui.Pump(1300);
+        Ui.Settle(game);
         Assert.All(new[] { a, b }, i => Assert.Equal(Closed, cards[i].BackColor));
         Assert.All(cards, card => Assert.True(card.Enabled));
     });
@@ -95,7 +95,7 @@ public class FunctionKeyGameTests
         for (int value = 0; value < 6; value++)
         {
             foreach (int i in Ui.PairOf(game, value)) game.PressCard(i);
-            Ui.Pump(400);
+            Ui.Settle(game);
         }
 
         Assert.Equal("おめでとうございます", caption());

@@ -46,7 +46,7 @@ public class OtherGameTests
             press(keys[pair[0]]);
             press(keys[pair[1]]);
             Assert.All(pair, i => Assert.Equal(Color.DarkGreen, cards[i].BackColor));
-            Ui.Pump(400);
+            Ui.Settle(game);
         }
     }
 

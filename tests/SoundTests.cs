@@ -36,10 +36,9 @@ public class SoundTests
                 game.PressCard(card);
                 return (SoundPlayer?)LastPlayer.GetValue(null);
             }).ToArray();
-            Ui.Pump(400);
+            Ui.Settle(game);
             return pair;
         }).ToArray();
-        Ui.Pump(500);
         Assert.NotNull(caption());
         return played;
     }

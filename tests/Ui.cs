@@ -58,6 +58,13 @@ internal static class Ui
         }
     }
 
+    /// <summary>Pumps messages until the game takes input again, its pauses over.</summary>
+    public static void Settle(Form game)
+    {
+        var watch = Stopwatch.StartNew();
+        while (Field<bool>(game, "isInputLocked") && watch.ElapsedMilliseconds < 5000) Pump(10);
+    }
+
     public static T Field<T>(object form, string name)
     {
         Type type = form.GetType();
