@@ -60,9 +60,9 @@ public class SoundTests
         Assert.All(sounds, pair => Assert.Equal(pair[0], pair[1]));
         Assert.Equal(files.Except(new[] { missing }).Select(f => f.EndsWith(".mp3") ? "mp3" : f).OrderBy(s => s), sounds.Select(pair => pair[0]).OrderBy(s => s));
 
-        var wav = played.First(pair => pair[0]?.Stream != null)[0]!.Stream;
+        // A copy, so the reads here don't move the stream that the player is reading.
+        var wav = new MemoryStream(((MemoryStream)played.First(pair => pair[0]?.Stream != null)[0]!.Stream).ToArray());
         var reader = new BinaryReader(wav);
-        wav.Position = 0;
         Assert.Equal("RIFF", new string(reader.ReadChars(4)));
         wav.Position = 20;
         Assert.Equal(new object[] { (short)1, (short)1, 8000 }, new object[] { reader.ReadInt16(), reader.ReadInt16(), reader.ReadInt32() });
