@@ -171,6 +171,18 @@ public class NumpadGameForm : Form
         }
     }
 
+    // Enter is a dialog key: it would click the focused card and never reach OnKeyDown, so it
+    // picks the Ent card here instead.
+    protected override bool ProcessDialogKey(Keys keyData)
+    {
+        if (keyData == Keys.Enter)
+        {
+            HandleInput(Array.IndexOf(targetKeys, keyData));
+            return true;
+        }
+        return base.ProcessDialogKey(keyData);
+    }
+
     /// <summary>
     /// async void so button clicks and key presses can call it directly; isInputLocked, set before
     /// the first await, keeps a second pair from starting while the delays run.

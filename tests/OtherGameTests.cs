@@ -8,7 +8,13 @@ public class OtherGameTests
 {
     private class Numpad : NumpadGameForm
     {
-        public void Press(Keys key) => OnKeyDown(new KeyEventArgs(key));
+        // As a real key press: the focused card's dialog keys first, then KeyDown.
+        public void Press(Keys key)
+        {
+            Control target = ActiveControl ?? this;
+            var msg = Message.Create(target.Handle, 0x0100, (System.IntPtr)key, System.IntPtr.Zero);
+            if (!target.PreProcessMessage(ref msg)) OnKeyDown(new KeyEventArgs(key));
+        }
     }
 
     private class RightHand : RightGameForm
@@ -58,6 +64,7 @@ public class OtherGameTests
         SettingsManager.EnableCustomSound = false;
         var game = new Numpad();
         game.Show();
+        game.ActiveControl = Ui.Cards(game)[0];
         Assert.Equal(16, Ui.Cards(game).Length);
         FindPairsOf(game, NumpadKeys, game.Press, 13, 14);
     });
