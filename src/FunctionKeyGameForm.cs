@@ -90,14 +90,14 @@ public class FunctionKeyGameForm : Form
     private void InitializeGame()
     {
         customSoundFiles = new string[6];
-        if (KeyMemoryGame.SettingsManager.EnableCustomSound && !string.IsNullOrEmpty(KeyMemoryGame.SettingsManager.SelectedSoundFolder))
+        if (SettingsManager.EnableCustomSound && !string.IsNullOrEmpty(SettingsManager.SelectedSoundFolder))
         {
             // Looks first three folders above the output directory, then falls back to a "sound"
             // folder beside the executable.
-            string currentSoundFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\sound", KeyMemoryGame.SettingsManager.SelectedSoundFolder);
+            string currentSoundFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\sound", SettingsManager.SelectedSoundFolder);
             if (!Directory.Exists(currentSoundFolderPath))
             {
-                currentSoundFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound", KeyMemoryGame.SettingsManager.SelectedSoundFolder);
+                currentSoundFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sound", SettingsManager.SelectedSoundFolder);
             }
 
             if (Directory.Exists(currentSoundFolderPath))
@@ -215,9 +215,9 @@ public class FunctionKeyGameForm : Form
     {
         // Each value owns one custom file slot, so the two cards of a pair always play the same
         // file.
-        if (KeyMemoryGame.SettingsManager.EnableCustomSound && customSoundFiles != null && customSoundFiles[frequencyIndex] != null)
+        if (SettingsManager.EnableCustomSound && customSoundFiles != null && customSoundFiles[frequencyIndex] != null)
         {
-            KeyMemoryGame.AudioPlayer.PlayFullPath(customSoundFiles[frequencyIndex], true);
+            AudioPlayer.PlayFullPath(customSoundFiles[frequencyIndex], true);
         }
         else
         {
@@ -228,9 +228,9 @@ public class FunctionKeyGameForm : Form
 
     private void PlaySuccessSound()
     {
-        if (KeyMemoryGame.SettingsManager.EnableCustomSound)
+        if (SettingsManager.EnableCustomSound)
         {
-            KeyMemoryGame.AudioPlayer.PlaySound("41297_ピポーン(正解、回答、高めの音).mp3", false);
+            AudioPlayer.PlaySound("41297_ピポーン(正解、回答、高めの音).mp3", false);
         }
         else
         {
@@ -240,9 +240,9 @@ public class FunctionKeyGameForm : Form
 
     private void PlayFailureSound()
     {
-        if (KeyMemoryGame.SettingsManager.EnableCustomSound)
+        if (SettingsManager.EnableCustomSound)
         {
-            KeyMemoryGame.AudioPlayer.PlaySound("60068_キーン(剣と剣がぶつかり合う音、金属).mp3", false);
+            AudioPlayer.PlaySound("60068_キーン(剣と剣がぶつかり合う音、金属).mp3", false);
         }
         else
         {
@@ -252,9 +252,9 @@ public class FunctionKeyGameForm : Form
 
     private void CheckGameClear()
     {
-        if (isCardCleared.All(c => c == true))
+        if (isCardCleared.All(c => c))
         {
-            KeyMemoryGame.AudioPlayer.PlaySound("18960_チャラララー(レベルUP、オーケストラ).mp3", false);
+            AudioPlayer.PlaySound("18960_チャラララー(レベルUP、オーケストラ).mp3", false);
             if (MessageBox.Show("クリア！もう一度プレイしますか？", "おめでとうございます", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
             {
                 ResetGame();
