@@ -136,15 +136,15 @@ namespace KeyMemoryGame
             // the executable.
             if (SettingsManager.EnableCustomSound && !string.IsNullOrEmpty(SettingsManager.SelectedSoundFolder))
             {
-                string playFolder = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\sound", SettingsManager.SelectedSoundFolder);
-                if (!System.IO.Directory.Exists(playFolder))
+                string folderPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\sound", SettingsManager.SelectedSoundFolder);
+                if (!System.IO.Directory.Exists(folderPath))
                 {
-                    playFolder = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "sound", SettingsManager.SelectedSoundFolder);
+                    folderPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "sound", SettingsManager.SelectedSoundFolder);
                 }
 
-                if (System.IO.Directory.Exists(playFolder))
+                if (System.IO.Directory.Exists(folderPath))
                 {
-                    var files = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(System.IO.Directory.GetFiles(playFolder, "*.*"), f => f.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".wav", StringComparison.OrdinalIgnoreCase)));
+                    var files = System.IO.Directory.GetFiles(folderPath, "*.*").Where(f => f.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".wav", StringComparison.OrdinalIgnoreCase)).ToArray();
                     // With fewer than 14 files no custom sound is used at all, rather than mixing
                     // files with beeps.
                     if (files.Length >= 14)
@@ -163,16 +163,15 @@ namespace KeyMemoryGame
             }
 
             // Builds 0,0,1,1,...,13,13 and shuffles it, so every value lands on two random keys.
-            int[] tempArray = Enumerable.Range(0, 14).SelectMany(x => new[] { x, x }).ToArray();
+            cardValues = Enumerable.Range(0, 14).SelectMany(x => new[] { x, x }).ToArray();
             var rnd = new Random();
-            for (int i = tempArray.Length - 1; i > 0; i--)
+            for (int i = cardValues.Length - 1; i > 0; i--)
             {
                 int j = rnd.Next(0, i + 1);
-                int temp = tempArray[i];
-                tempArray[i] = tempArray[j];
-                tempArray[j] = temp;
+                int temp = cardValues[i];
+                cardValues[i] = cardValues[j];
+                cardValues[j] = temp;
             }
-            cardValues = tempArray;
 
             // Replaced rather than cleared so a reset starts with no pair marked.
             isCardCleared = new bool[28];
