@@ -48,8 +48,8 @@ public class NumpadGameForm : Form
         {
             // Simulates a NumLock press and release so the numpad sends NumPad0-9 and Decimal
             // codes that targetKeys expects.
-            keybd_event(0x90, 0x45, KEYEVENTF_EXTENDEDKEY, 0);
-            keybd_event(0x90, 0x45, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, 0);
+            keybd_event((byte)Keys.NumLock, 0x45, KEYEVENTF_EXTENDEDKEY, 0);
+            keybd_event((byte)Keys.NumLock, 0x45, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, 0);
         }
     }
 
